@@ -65,8 +65,9 @@ namespace ValsaRa
             searchBox.PlaceholderText = "Search assets...";
 
             headerPanel.Controls.Add(searchBox);
-            // Docked controls are laid out in reverse order of adding, so the list added last with
-            // Fill takes the space left under the header and filter panels.
+            // Docked controls are laid out in reverse order of adding, so the list, added last with
+            // Fill, is brought to the front to be laid out last and take the space left under the
+            // header and filter panels.
             this.Controls.Add(headerPanel);
 
             // Filter
@@ -124,6 +125,7 @@ namespace ValsaRa
             assetListView.SelectedIndexChanged += AssetListView_SelectedIndexChanged;
 
             this.Controls.Add(assetListView);
+            assetListView.BringToFront();
 
             // Context Menu
             var contextMenu = new ContextMenuStrip
