@@ -207,7 +207,7 @@ Complete the code naturally (just the next few tokens):";
             completion = completion.Replace("```csharp", "").Replace("```", "");
 
             // Get only the first line
-            var lines = completion.Split('\n');
+            var lines = completion.Trim().Split('\n');
             if (lines.Length > 0)
             {
                 completion = lines[0].Trim();
