@@ -16,6 +16,9 @@ namespace ValsaRa.Tests
         private readonly Form form = new Form { Size = new Size(600, 400) };
         private readonly AssetBrowserPanel panel = new AssetBrowserPanel();
         private readonly List<string> dialogs = new List<string>();
+        private readonly Queue<(string, string)> answers = new Queue<(string, string)>();
+        private readonly System.Windows.Forms.Timer answerTimer = new System.Windows.Forms.Timer { Interval = 100 };
+        private Form answered;
 
         public AssetBrowserPanelTests()
         {
@@ -25,10 +28,13 @@ namespace ValsaRa.Tests
             form.Controls.Add(panel);
             form.Show();
             panel.LoadAssets(folder);
+            answerTimer.Tick += AnswerDialog;
+            answerTimer.Start();
         }
 
         public void Dispose()
         {
+            answerTimer.Dispose();
             form.Dispose();
             Directory.Delete(folder, true);
         }
@@ -45,23 +51,27 @@ namespace ValsaRa.Tests
         private void ClickMenu(string text) =>
             List.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == text).PerformClick();
 
-        // Answers the next modal dialog as a person would: types the text, if any, into its text
-        // box (the file dialog's is its empty combo box) and clicks the button. The dialog's
-        // caption is kept in dialogs.
-        private void Answer(string button, string text = null)
+        // Queues the answer to the next modal dialog, given as a person would: the text, if any, is
+        // typed into its text box (the file dialog's is its empty combo box) and the button clicked.
+        private void Answer(string button, string text = null) => answers.Enqueue((button, text));
+
+        // Answers each new dialog with the first queued answer and keeps its caption in dialogs.
+        private void AnswerDialog(object sender, EventArgs e)
         {
-            var timer = new System.Windows.Forms.Timer { Interval = 100 };
-            timer.Tick += (s, e) =>
+            var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f != answered);
+            if (dialog == null) return;
+            answered = dialog;
+            dialogs.Add(dialog.Text);
+            // A dialog that no answer was queued for is closed, so that the test fails, not hangs.
+            if (answers.Count == 0)
             {
-                var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
-                if (dialog == null) return;
-                timer.Dispose();
-                dialogs.Add(dialog.Text);
-                if (text != null)
-                    All(dialog).First(c => c is TextBox || c is ComboBox && c.Text == "").Text = text;
-                All(dialog).OfType<Button>().Single(b => b.Text == button).PerformClick();
-            };
-            timer.Start();
+                dialog.Close();
+                return;
+            }
+            var (button, text) = answers.Dequeue();
+            if (text != null)
+                All(dialog).First(c => c is TextBox || c is ComboBox && c.Text == "").Text = text;
+            All(dialog).OfType<Button>().Single(b => b.Text == button).PerformClick();
         }
 
         [Fact]
