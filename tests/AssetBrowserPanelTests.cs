@@ -189,9 +189,11 @@ namespace ValsaRa.Tests
         }
 
         [Fact]
-        public void RenameMovesTheFileAndAClashShowsTheError()
+        public void RenameMovesTheFileAnUnchangedNameDoesNothingAndAClashShowsTheError()
         {
             Item("Cube.obj").Selected = true;
+            Answer("OK");
+            ClickMenu("Rename");
             Answer("OK", "Box.obj");
             ClickMenu("Rename");
             Assert.True(File.Exists(Path.Combine(folder, "Box.obj")));
@@ -201,7 +203,7 @@ namespace ValsaRa.Tests
             Answer("OK", "Main.json");
             Answer("OK");
             ClickMenu("Rename");
-            Assert.Equal(new[] { "Rename", "Rename", "Error" }, dialogs);
+            Assert.Equal(new[] { "Rename", "Rename", "Rename", "Error" }, dialogs);
             Assert.True(File.Exists(Path.Combine(folder, "Box.obj")));
         }
 
