@@ -192,7 +192,7 @@ namespace ValsaRa.Tests
         public void RenameMovesTheFileAnUnchangedNameDoesNothingAndAClashShowsTheError()
         {
             Item("Cube.obj").Selected = true;
-            Answer("OK");
+            Answer("OK"); // the name left as it was
             ClickMenu("Rename");
             Answer("OK", "Box.obj");
             ClickMenu("Rename");

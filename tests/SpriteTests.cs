@@ -6,14 +6,6 @@ namespace ValsaRa.Tests
 {
     public class SpriteTests
     {
-        private static string SavePng(int width, int height)
-        {
-            var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".png");
-            using (var bmp = new Bitmap(width, height))
-                bmp.Save(path, System.Drawing.Imaging.ImageFormat.Png);
-            return path;
-        }
-
         [Fact]
         public void DrawRectIsCentredOnTheOriginUnlessCenteredIsOff()
         {
@@ -45,7 +37,9 @@ namespace ValsaRa.Tests
         [Fact]
         public void ReadyLoadsTheTexturePathLazilyButKeepsAGivenTexture()
         {
-            var path = SavePng(20, 10);
+            var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".png");
+            using (var bmp = new Bitmap(20, 10))
+                bmp.Save(path, System.Drawing.Imaging.ImageFormat.Png);
             var lazy = new Sprite { TexturePath = path };
             Assert.Null(lazy.Texture);
             lazy._Ready();
