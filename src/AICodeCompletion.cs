@@ -85,7 +85,7 @@ namespace ValsaRa
                     {
                         temperature = 0.3,
                         top_p = 0.9,
-                        max_tokens = 100,
+                        num_predict = 100,
                         stop = new[] { "\n\n", "//", "/*" }
                     }
                 };
@@ -141,7 +141,7 @@ Completion:";
                     options = new
                     {
                         temperature = 0.2,  // More deterministic for suggestions
-                        max_tokens = 50
+                        num_predict = 50
                     }
                 };
 
@@ -247,7 +247,7 @@ Explanation:";
                     options = new
                     {
                         temperature = 0.5,
-                        max_tokens = 200
+                        num_predict = 200
                     }
                 };
 

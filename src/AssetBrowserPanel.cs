@@ -201,6 +201,9 @@ namespace ValsaRa
                     // Create icon based on file type
                     var icon = GetFileIcon(extension);
                     imageList.Images.Add(icon);
+                    // Once its handle exists the image list keeps its own copy; before that it
+                    // holds this bitmap until the handle is made.
+                    if (imageList.HandleCreated) icon.Dispose();
 
                     var item = new ListViewItem
                     {
@@ -240,7 +243,8 @@ namespace ValsaRa
                 g.Clear(color);
                 // A translucent black layer (alpha 100) darkens every base colour by the same
                 // amount.
-                g.FillRectangle(new SolidBrush(Color.FromArgb(100, 0, 0, 0)), 0, 0, 64, 64);
+                using (var shade = new SolidBrush(Color.FromArgb(100, 0, 0, 0)))
+                    g.FillRectangle(shade, 0, 0, 64, 64);
 
                 // Add extension text
                 var extText = extension.TrimStart('.').ToUpper();

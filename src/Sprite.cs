@@ -34,10 +34,13 @@ namespace ValsaRa
             {
                 if (System.IO.File.Exists(path))
                 {
-                    // Image.FromFile keeps the file locked while the Image lives; a missing or
-                    // unreadable file leaves Texture and TexturePath unchanged.
+                    // Image.FromFile keeps the file locked while the Image lives, so the image it
+                    // replaces is disposed; a missing or unreadable file leaves Texture and
+                    // TexturePath unchanged.
+                    var previous = Texture;
                     Texture = Image.FromFile(path);
                     TexturePath = path;
+                    previous?.Dispose();
                 }
             }
             catch (Exception ex)
