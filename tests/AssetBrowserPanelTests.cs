@@ -16,7 +16,7 @@ namespace ValsaRa.Tests
         private readonly Form form = new Form { Size = new Size(600, 400) };
         private readonly AssetBrowserPanel panel = new AssetBrowserPanel();
         private readonly List<string> dialogs = new List<string>();
-        private readonly Queue<(string, string)> answers = new Queue<(string, string)>();
+        private readonly Queue<(string, string[])> answers = new Queue<(string, string[])>();
         private readonly System.Windows.Forms.Timer answerTimer = new System.Windows.Forms.Timer { Interval = 100 };
         private Form answered;
 
@@ -51,9 +51,10 @@ namespace ValsaRa.Tests
         private void ClickMenu(string text) =>
             List.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == text).PerformClick();
 
-        // Queues the answer to the next modal dialog, given as a person would: the text, if any, is
-        // typed into its text box (the file dialog's is its empty combo box) and the button clicked.
-        private void Answer(string button, string text = null) => answers.Enqueue((button, text));
+        // Queues the answer to the next modal dialog, given as a person would: each text is typed
+        // into its text box (the file dialog's is its empty combo box) and the button clicked, or,
+        // with no text, the button is only clicked.
+        private void Answer(string button, params string[] texts) => answers.Enqueue((button, texts));
 
         // Answers each new dialog with the first queued answer and keeps its caption in dialogs.
         private void AnswerDialog(object sender, EventArgs e)
@@ -68,10 +69,20 @@ namespace ValsaRa.Tests
                 dialog.Close();
                 return;
             }
-            var (button, text) = answers.Dequeue();
-            if (text != null)
-                All(dialog).First(c => c is TextBox || c is ComboBox && c.Text == "").Text = text;
-            All(dialog).OfType<Button>().Single(b => b.Text == button).PerformClick();
+            var (button, texts) = answers.Dequeue();
+            // The answer runs after this tick, since the timer does not tick again while its tick
+            // runs: a dialog that the click opens is then closed too, not left waiting.
+            dialog.BeginInvoke((Action)(() =>
+            {
+                var click = All(dialog).OfType<Button>().Single(b => b.Text == button);
+                foreach (var text in texts)
+                {
+                    All(dialog).First(c => c is TextBox || c is ComboBox && c.Text == "").Text = text;
+                    click.PerformClick();
+                }
+                if (texts.Length == 0)
+                    click.PerformClick();
+            }));
         }
 
         [Fact]
@@ -153,7 +164,9 @@ namespace ValsaRa.Tests
             Directory.CreateDirectory(Path.Combine(folder, "assets"));
             File.WriteAllText(Path.Combine(folder, "assets", "Player.cs"), "old");
 
-            Answer("Open", source);
+            // The folder is opened first: Mono's file dialog starts in the folder it last showed, and
+            // where that is gone, in a Desktop that refuses a typed full path but opens a folder.
+            Answer("Open", Path.GetDirectoryName(source), "Player.cs");
             ClickMenu("Import Asset...");
 
             Assert.Equal("scripts/Player.cs", File.ReadAllText(Path.Combine(folder, "assets", "Player.cs")));
